@@ -166,6 +166,7 @@ public class GameState : MonoBehaviour {
   public void GuestLeftWithoutGreet() {
     strikes++;
     AddFailInPerformance();
+    updateScores();
   }
 
   // guest cancelled greeting without greeting - either cancelled
@@ -363,8 +364,8 @@ public class GameState : MonoBehaviour {
       icon.gameObject.SetActive(true);
     }
 
-    if (guest.modsInfo.Count < this.Mods.Count) {
-      this.Mods[guest.modsInfo.Count].gameObject.SetActive(false);
+    for (int i = guest.modsInfo.Count; i < this.Mods.Count; i++) {
+      this.Mods[i].gameObject.SetActive(false);
     }
 
     for (int i = 0; i < guest.modsInfo.Count; i++) {
