@@ -66,7 +66,14 @@ while (!quit && (line = Console.ReadLine()) != null)
         Console.WriteLine("commands: wait S | click X Y | key Alpha1|Alpha2|Alpha3|Escape | greet N (1-8) | press NAME | slider Master|Music|SFX V | show");
         continue;
     }
-    input?.Invoke();
+    try
+    {
+        input?.Invoke();
+    }
+    catch (Exception e)
+    {
+        Debug.LogError(e); // as Unity logs a script's exception and plays on
+    }
     for (int i = 0; i < frames && !quit; i++) Engine.Tick(Frame);
 }
 if (quit) Console.WriteLine("the game quits");
