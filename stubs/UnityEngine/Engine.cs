@@ -192,7 +192,6 @@ namespace UnityEngine
         internal static void Clear()
         {
             foreach (var g in objects.ToList()) Remove(g);
-            objects.Clear();
             doomed.Clear();
             invokes.Clear();
             awake.Clear();
