@@ -223,7 +223,7 @@ public class GameState : MonoBehaviour {
   public void BeginNewGreeting(Guest guest) {
     if (!guest.seen) {
       guest.seen = true;
-      bool needReset = greetingsTillNew == 0;
+      bool needReset = greetingsTillNew <= 0;
       if (needReset && noGreetings != TotalNoMods()) {
           ++greetingsTillNew_idx;
           ++noGreetings;
@@ -308,7 +308,7 @@ public class GameState : MonoBehaviour {
       FeatureInfo mod;
       do
       {
-        mod = featurePresetInfo[UnityEngine.Random.Range(0, noGreetings)];
+        mod = featurePresetInfo[UnityEngine.Random.Range(0, has_new ? noGreetings - 1 : noGreetings)];
       } while (mods_list.Any(x => x.mod_category == mod.mod_category));
       mods_list.Add(mod);
     }

@@ -137,7 +137,7 @@ public class Guest : MonoBehaviour
 
   public void GreetedCorrectly() {
     seatIndex = SeatAllocator.instance.AssignSeat();
-    GoToPoint(SeatAllocator.instance.chairs[seatIndex].transform.position);
+    if (seatIndex >= 0) GoToPoint(SeatAllocator.instance.chairs[seatIndex].transform.position);
     timerOn = true;
     timer = 0.0f;
     waitingToBeGreeted = false;

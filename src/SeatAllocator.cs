@@ -62,9 +62,9 @@ public class SeatAllocator : MonoBehaviour
       seats[seat].istaken = false;
     }
 
-    public Vector3 AssignSeatPosition() 
+    public Vector3? AssignSeatPosition() 
     {
-        int seatIndex = 0;
+        int seatIndex = -1;
         for (int i = 0; i < seats.Count; i++)
         {
             if (!seats[i].istaken)
@@ -75,6 +75,6 @@ public class SeatAllocator : MonoBehaviour
             }
         }
 
-        return seats[seatIndex].seatObject.transform.position;
+        return seatIndex < 0 ? (Vector3?)null : seats[seatIndex].seatObject.transform.position;
     }
 }

@@ -35,16 +35,16 @@ public class SoundController : MonoBehaviour
         musicAudio = GetComponents<AudioSource>()[0];
         sfxAudio = GetComponents<AudioSource>()[1];
 
-        // Converts (-40,0) -> (0,1) 
+        // Converts (-20,0) -> (0,1) 
         mixer.GetFloat("Music_Vol", out musicVolume);
-        musicVolume = musicVolume.Remap(-40, 0, 0, 1);
+        musicVolume = musicVolume.Remap(-20, 0, 0, 1);
 
         mixer.GetFloat("SFX_Vol", out sfxVolume);
-        sfxVolume = sfxVolume.Remap(-40, 0, 0, 1);
+        sfxVolume = sfxVolume.Remap(-20, 0, 0, 1);
 
 
         mixer.GetFloat("Master_Vol", out masterVolume);
-        masterVolume = masterVolume.Remap(-40, 0, 0, 1);
+        masterVolume = masterVolume.Remap(-20, 0, 0, 1);
 
 
 

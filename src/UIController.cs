@@ -51,6 +51,7 @@ public class UIController : MonoBehaviour
     {
         // The scene named here must be included in the build's scene list, or loading fails.
         UnityEngine.SceneManagement.SceneManager.LoadScene(levelname);
+        Time.timeScale = 1;
     }
 
     public void ToggleMenu()

@@ -178,6 +178,28 @@ public class GameTests
     }
 
     [Fact]
+    public void TheNextGreetingComesAlsoWhenTwoGuestsWereMetBeforeEitherWasGreeted()
+    {
+        state.greetTime = 30;
+        Play(3);
+        var group = spawner.spawnParent.GetComponentsInChildren<Guest>();
+        Action<Guest, bool> meet = (guest, greet) =>
+        {
+            Input.SimulateMouseButtonDown(0, new Vector3(guest.transform.position.x, guest.transform.position.z, 0));
+            Play(3);
+            if (greet) state.greetingMenuButtons.Single(b => b.interactable).onClick.Invoke();
+        };
+        meet(group[1], true); // the countdown goes from 2 to 1
+        meet(group[0], true); // group[2] waits on the same spot: both are met, one is greeted: 0
+        Input.SimulateMouseButtonDown(0, new Vector3(3, 3, 0));
+        Play(1);
+        meet(group.Single(g => !g.greeted), true); // past 0
+        Play(3);
+        meet(spawner.spawnParent.GetComponentsInChildren<Guest>().First(g => !g.greeted), false);
+        Assert.Equal(2, state.noGreetings);
+    }
+
+    [Fact]
     public void FiveStrikesShowTheGameOverMenu()
     {
         Play(0.05f);
@@ -237,8 +259,10 @@ public class GameTests
         var seats = SeatAllocator.instance;
         var sound = SoundController.instance;
         ui.GameOver();
+        ui.ToggleMenu(); // paused
         ui.gameOverMenu.GetComponentsInChildren<Button>().First(b => b.gameObject.name == "Restart").onClick.Invoke();
         Play(0.05f);
+        Assert.Equal(1, Time.timeScale);
         var restarted = Object.FindObjectOfType<GameState>();
         Assert.NotSame(state, restarted);
         Assert.Equal("Score: 0", restarted.scoreText.text);
@@ -281,12 +305,22 @@ public class GameTests
     }
 
     [Fact]
-    public void SeatAllocatorGivesMinusOneWhenFullAndUnassigningItChangesNothing()
+    public void WithAllSeatsTakenAGuestGreetedRightlyStaysWhereItIs()
     {
-        Play(0.05f);
+        state.AddFailInPerformance();
+        Play(3);
         var seats = SeatAllocator.instance;
         Assert.Equal(new[] { 0, 1, 2, 3, -1 }, Enumerable.Range(0, 5).Select(_ => seats.AssignSeat()).ToArray());
+        Assert.Null(seats.AssignSeatPosition());
         seats.UnAssignSeat(-1);
         Assert.Equal(-1, seats.AssignSeat());
+        var guest = Object.FindObjectOfType<Guest>();
+        var position = guest.transform.position;
+        Input.SimulateMouseButtonDown(0, new Vector3(position.x, position.z, 0));
+        Play(2.5f);
+        state.greetingMenuButtons.Single(b => b.interactable).onClick.Invoke();
+        Play(3);
+        Assert.False(state.Portrait.activeSelf);
+        Assert.Equal(position, guest.transform.position);
     }
 }
