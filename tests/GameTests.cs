@@ -31,6 +31,9 @@ public class GameTests
         for (int i = 0; i < Math.Round(seconds * 20); i++) Engine.Tick(0.05f);
     }
 
+    // A click on the screen point over a world position: the player walks there.
+    static void ClickOn(Vector3 position) => Input.SimulateMouseButtonDown(0, new Vector3(position.x, position.z, 0));
+
     [Fact]
     public void StartGivesEachFeatureAGreetingAndHidesPortraitAndMenus()
     {
@@ -99,7 +102,7 @@ public class GameTests
         var guest = Object.FindObjectOfType<Guest>();
         var player = Object.FindObjectOfType<Player>();
         player.DisableCollisions();
-        Input.SimulateMouseButtonDown(0, new Vector3(guest.transform.position.x, guest.transform.position.z, 0));
+        ClickOn(guest.transform.position);
         Play(2.5f);
         Assert.False(state.Portrait.activeSelf);
         player.EnableCollisions();
@@ -116,7 +119,7 @@ public class GameTests
         state.AddFailInPerformance();
         Play(3);
         var guest = Object.FindObjectOfType<Guest>();
-        Input.SimulateMouseButtonDown(0, new Vector3(guest.transform.position.x, guest.transform.position.z, 0));
+        ClickOn(guest.transform.position);
         Play(2.5f);
         state.greetingMenuButtons.Single(b => b.interactable).onClick.Invoke();
         Assert.Equal("Score: 1", state.scoreText.text);
@@ -136,7 +139,7 @@ public class GameTests
         state.noGreetings = 2; // the player knows two greetings and has used both
         state.greetedMods.AddRange(Enumerable.Range(0, 8));
         var guest = Object.FindObjectOfType<Guest>();
-        Input.SimulateMouseButtonDown(0, new Vector3(guest.transform.position.x, guest.transform.position.z, 0));
+        ClickOn(guest.transform.position);
         Play(2.5f);
         state.greetingMenuButtons[Enumerable.Range(0, 8).Single(i => state.greetingMenuButtons[i].interactable
             && !guest.CorrectGreetings().Contains(state.greetingMenuText[i].text))].onClick.Invoke();
@@ -169,7 +172,7 @@ public class GameTests
             if (guest != null) state.greetingMenuButtons.Single(b => b.interactable).onClick.Invoke();
             Play(3);
             guest = spawner.spawnParent.GetComponentsInChildren<Guest>().Single(g => !g.greeted);
-            Input.SimulateMouseButtonDown(0, new Vector3(guest.transform.position.x, guest.transform.position.z, 0));
+            ClickOn(guest.transform.position);
             Play(3); // from one end of the line to the other
         }
         var button = state.greetingMenuButtons.Single(b => b.interactable);
@@ -185,7 +188,7 @@ public class GameTests
         var group = spawner.spawnParent.GetComponentsInChildren<Guest>();
         Action<Guest, bool> meet = (guest, greet) =>
         {
-            Input.SimulateMouseButtonDown(0, new Vector3(guest.transform.position.x, guest.transform.position.z, 0));
+            ClickOn(guest.transform.position);
             Play(3);
             if (greet) state.greetingMenuButtons.Single(b => b.interactable).onClick.Invoke();
         };
@@ -316,7 +319,7 @@ public class GameTests
         Assert.Equal(-1, seats.AssignSeat());
         var guest = Object.FindObjectOfType<Guest>();
         var position = guest.transform.position;
-        Input.SimulateMouseButtonDown(0, new Vector3(position.x, position.z, 0));
+        ClickOn(position);
         Play(2.5f);
         state.greetingMenuButtons.Single(b => b.interactable).onClick.Invoke();
         Play(3);

@@ -15,6 +15,9 @@ public static class GameScene
 
     static readonly string[] Features = { "Hat", "Glasses", "Beard", "Scarf", "Earring", "Bowtie", "Monocle", "Flower" };
 
+    // The mixer's exposed volumes that SoundController sets.
+    public static readonly string[] Volumes = { "Master_Vol", "Music_Vol", "SFX_Vol" };
+
     public static void Build()
     {
         var camera = Make<Camera>("Main Camera", 0, 0);
@@ -113,7 +116,7 @@ public static class GameScene
 
         var sound = Make<SoundController>("Sound", 0, 0);
         sound.mixer = new AudioMixer();
-        foreach (var volume in new[] { "Master_Vol", "Music_Vol", "SFX_Vol" }) sound.mixer.SetFloat(volume, 0);
+        foreach (var volume in Volumes) sound.mixer.SetFloat(volume, 0);
         sound.gameObject.AddComponent<AudioSource>();
         sound.gameObject.AddComponent<AudioSource>();
         sound.audio = new[] { new AudioClip { name = "click" } };

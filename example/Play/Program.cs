@@ -104,6 +104,6 @@ static void Show(GameState state, UIController ui)
     var icon = UnityEngine.Object.FindObjectOfType<IconTest>().icon.transform.position;
     Console.WriteLine($"player at {At(player)}, its marker at {At(player.marker.transform)}; GoToPoint at {At(walker)}, "
         + $"its marker at {At(walker.marker.transform)}; icon at screen ({icon.x:0.#}, {icon.y:0.#})");
-    Console.WriteLine("mixer: " + string.Join(", ", new[] { "Master_Vol", "Music_Vol", "SFX_Vol" }.Select(name =>
+    Console.WriteLine("mixer: " + string.Join(", ", GameScene.Volumes.Select(name =>
         SoundController.instance.mixer.GetFloat(name, out var value) ? $"{name} {value:0.#}" : name + " unset")));
 }
