@@ -67,7 +67,7 @@ public class GameState : MonoBehaviour {
 
   public float PerformanceScore() {
     var now_rate =
-      noAttemptedInPeriod != 0 ? (float)noSuccessInPeriod / (float)noAttemptedInPeriod : 1f;
+      noAttemptedInPeriod != 0 ? (float)noSuccessInPeriod / noAttemptedInPeriod : 1f;
     float required_rate = successRateRequiredByAttempts.Evaluate(noAttemptedInPeriod);
     return Math.Max(0f, (now_rate - required_rate) / (1f - required_rate));
   }
@@ -186,7 +186,7 @@ public class GameState : MonoBehaviour {
     
     Debug.Log(greeting);
     guest.greeted = true;
-    bool match = currentCharacter.modsInfo.Any(x => (object)x == (object)greeting);
+    bool match = currentCharacter.modsInfo.Any(x => x == greeting);
     // if not found, also strike
     if (match) {
       Debug.Log("correct"); 

@@ -50,7 +50,7 @@ public class UIController : MonoBehaviour
     public void LoadLevel(string levelname)
     {
         // The scene named here must be included in the build's scene list, or loading fails.
-        UnityEngine.SceneManagement.SceneManager.LoadScene(levelname);
+        SceneManager.LoadScene(levelname);
         Time.timeScale = 1;
     }
 
