@@ -92,15 +92,15 @@ public class GameState : MonoBehaviour {
     this.noAttemptedInPeriod --;
   }
 
-  public List<T> ListShuffle<T>(List<T> alpha) {
-    var n = new List<T>(alpha);
-    for (int i_a = 0; i_a < n.Count; i_a++) {
-      T tmp = n[i_a];
-      int i_b = UnityEngine.Random.Range(i_a, alpha.Count);
-      n[i_a] = n[i_b];
-      n[i_b] = tmp;
+  public List<T> ListShuffle<T>(List<T> list) {
+    var shuffled = new List<T>(list);
+    for (int i_a = 0; i_a < shuffled.Count; i_a++) {
+      T tmp = shuffled[i_a];
+      int i_b = UnityEngine.Random.Range(i_a, list.Count);
+      shuffled[i_a] = shuffled[i_b];
+      shuffled[i_b] = tmp;
     }
-    return n;
+    return shuffled;
   }
 
   public List<List<Sprite>> SpriteModsByCategories() {
@@ -140,7 +140,6 @@ public class GameState : MonoBehaviour {
 
     featurePresetInfo = new List<FeatureInfo>();
     for (int i = 0; i < this.SpriteModsByCategories().Count; i++) {
-      var sprites = this.SpriteModsByCategories()[i];
       string greeting;
       if (some_greetings.Any()) {
         int idx = UnityEngine.Random.Range(0, some_greetings.Count);
@@ -332,7 +331,7 @@ public class GameState : MonoBehaviour {
    
     CreateGreetingMenu(guest, CurrentFeatureInfos(), added);
     CreatePortrait(guest);
-    setNewIndictor();
+    setNewIndicator();
   }
 
   public void DoCharacter(Guest guest) {
@@ -346,7 +345,7 @@ public class GameState : MonoBehaviour {
     
   }
 
-  private void setNewIndictor() {
+  private void setNewIndicator() {
   }
 
   private void CleanupNewIndicator() {
