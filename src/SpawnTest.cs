@@ -54,8 +54,6 @@ public class SpawnTest : MonoBehaviour
         // and every guest in this call shares that entrance.
         int parentIndex = Random.Range(0, spawnPoints.Length);
 
-        int[] indexNumbersUsed = new int[spawnPoints[parentIndex].transform.childCount];
-
         for (int i = 0; i < numberOfGuests; i++)
         {
             // A child is drawn separately for each guest, so two guests from one call can get the
